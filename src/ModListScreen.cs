@@ -512,7 +512,7 @@ internal static class ModListScreen
     /// Removes the game's Localize/Typewriter behaviours, so they do not overwrite
     /// the text written into the copy.
     /// </summary>
-    private static void StripComponents(GameObject target)
+    internal static void StripComponents(GameObject target)
     {
         foreach (MonoBehaviour component in target.GetComponentsInChildren<MonoBehaviour>(true))
         {

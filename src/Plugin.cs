@@ -30,6 +30,8 @@ namespace ModList
             // Assigned before patching, because the patch code and ModListMenu log through
             // Plugin.Log.
             Log = Logger;
+            // The mod list screen and the config editor keep the logger for themselves.
+            ModListScreen.Initialize(Log, null);
             var harmony = new Harmony(Guid);
             foreach (var type in typeof(Plugin).Assembly.GetTypes())
             {
