@@ -54,8 +54,12 @@ public static class Host
                 ? numbered[n - 1] : null;
             if (words[0] == "back")
                 global::Main.UIManager.CloseCurrentUIScreen();
-            else if (target == null || !target.interactable)
-                Console.WriteLine(target == null ? $"No such command or control: {command}" : "(disabled)");
+            else if (target == null)
+                Console.WriteLine($"No such command or control: {command}");
+            else if (!target.interactable)
+            {
+                // A disabled control does nothing.
+            }
             else if (words[0] == "click" && target is Button button)
                 button.onClick.Invoke();
             else if (words[0] == "click" && target is Toggle toggle)

@@ -77,7 +77,6 @@ public static class GameScene
         scroll.content = contentRect;
         scroll.verticalScrollbar = bar.AddComponent<Scrollbar>();
         CreditsScreenUGUI credits = Screen<CreditsScreenUGUI>(canvas, "CreditsScreen", creditsPanel);
-        credits.scrollRect = scroll;
         credits.m_BackButton = Button(creditsPanel, "Back");
         credits.buttons.Add(credits.m_BackButton);
 

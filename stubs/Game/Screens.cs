@@ -122,7 +122,6 @@ public class SettingsMenuUGUI : UIMenuScreenUGUI
 
 public class CreditsScreenUGUI : UIMenuScreenUGUI
 {
-    public ScrollRect scrollRect;
     public Button m_BackButton;
 
     private void Awake() => RegisterCallbacks();
