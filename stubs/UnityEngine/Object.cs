@@ -52,8 +52,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         public static void Destroy(Object o)
         {
             if (Alive(o) && !Doomed.Contains(o)) Doomed.Add(o);
