@@ -63,7 +63,7 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (Transform child in go.transform.children.ToList()) DestroyImmediate(child.gameObject);
-                go.transform.SetParent(null, false);
+                go.transform.Link(null);
                 foreach (Component c in go.components)
                 {
                     c.destroyed = true;
