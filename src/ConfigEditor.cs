@@ -471,7 +471,7 @@ namespace ModList
 
         // Whether the text may stand while a number is being typed: only
         // digits, an optional leading "-" and at most one "." for fractions,
-        // and not above the upper end of the range
+        // and, unless negative, not above the upper end of the range
         private static bool IsAllowedPrefix(string candidate, NumericRange range)
         {
             int start = 0;
@@ -511,10 +511,11 @@ namespace ModList
                 // A value that won't convert is refused
                 return false;
             }
-            // Only the upper end is checked while typing. With a range of 10 to 20, "1" must be
-            // allowed on the way to "15". ClampText deals with the lower end when the value is
-            // submitted.
-            return range.Max.CompareTo(value) >= 0;
+            // Only the upper end is checked while typing, and only for a number that isn't
+            // negative: with a range of 10 to 20, "1" must be allowed on the way to "15", and with
+            // -20 to -10, "-1" on the way to "-15". ClampText deals with the rest when the value
+            // is submitted.
+            return start == 1 || range.Max.CompareTo(value) >= 0;
         }
 
         // Moves a number outside the range to its nearer end; text that

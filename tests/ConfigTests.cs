@@ -54,6 +54,9 @@ public class ConfigTests
         Assert.Contains("Offset = -10", Session.Cfg);
         config = Session.Use(config, "\"-10\"", "Offset", "2x5");
         Assert.Contains("Offset = 2", Session.Cfg);
+        // Depth's range lies below zero, so "-1" stands on the way to "-12".
+        config = Session.Use(config, "\"-15\"", "Depth", "-12");
+        Assert.Contains("Depth = -12", Session.Cfg);
         // Speed's range does not go below zero, so its minus sign is refused.
         Session.Use(config, "\"1.5\"", "Speed", "-3");
         Assert.Contains("Speed = 3", Session.Cfg);

@@ -60,6 +60,7 @@ public class SettingsPlugin : BaseUnityPlugin
         Config.Bind("General", "Colour", "red", new ConfigDescription("Paint", new AcceptableValueList<string>("red", "green", "blue")));
         Config.Bind("Numbers", "Offset", 0, new ConfigDescription("Shift", new AcceptableValueRange<int>(-10, 20)));
         Config.Bind("Numbers", "Speed", 1.5f, new ConfigDescription("How fast", new AcceptableValueRange<float>(0.5f, 4f)));
+        Config.Bind("Numbers", "Depth", -15, new ConfigDescription("How deep", new AcceptableValueRange<int>(-20, -10)));
         Config.Bind("General", "Name", "Bob", "A name");
         Config.Bind("General", "First", 0, new ConfigDescription("On top", null, new ConfigurationManagerAttributes { Order = 5 }));
         Config.Bind("General", "Secret", 42, new ConfigDescription("Hidden", null, new ConfigurationManagerAttributes { Browsable = false }));
