@@ -236,9 +236,9 @@ internal static class ModListScreen
 
             // The entry text and the back button of the clone are copied, keeping
             // the game's own typography and style.
-            TMP_Text[] source_texts = creditsScroll.content.GetComponentsInChildren<TMP_Text>(true);
+            TMP_Text[] sourceTexts = creditsScroll.content.GetComponentsInChildren<TMP_Text>(true);
 
-            if (source_texts.Length == 0)
+            if (sourceTexts.Length == 0)
             {
                 return Fail("The credits scroll view has no text to copy the style from.");
             }
@@ -246,12 +246,12 @@ internal static class ModListScreen
             // Sorted ascending by font size, so the last entry is the largest text and the middle
             // one is the median. With five texts these are index 4 and index 2. With one text both
             // templates copy it.
-            System.Array.Sort(source_texts, (a, b) => a.fontSize.CompareTo(b.fontSize));
+            System.Array.Sort(sourceTexts, (a, b) => a.fontSize.CompareTo(b.fontSize));
 
             // Cloned as standalone templates and configured once, then copied per
             // row.
-            GameObject textTemplate = CreateTemplate(source_texts[source_texts.Length - 1].gameObject, screenObject.transform);
-            GameObject subTextTemplate = CreateTemplate(source_texts[source_texts.Length / 2].gameObject, screenObject.transform);
+            GameObject textTemplate = CreateTemplate(sourceTexts[sourceTexts.Length - 1].gameObject, screenObject.transform);
+            GameObject subTextTemplate = CreateTemplate(sourceTexts[sourceTexts.Length / 2].gameObject, screenObject.transform);
             GameObject buttonTemplate = CreateTemplate(backButton.gameObject, screenObject.transform);
 
             GameObject toggleTemplate = null;
@@ -522,10 +522,10 @@ internal static class ModListScreen
                 continue;
             }
 
-            string type = component.GetType().Name;
+            string typeName = component.GetType().Name;
 
             // Matched by type name, so no compile time reference to those types is needed.
-            if (type == "LocalizeStringEvent" || type.Contains("Typewriter"))
+            if (typeName == "LocalizeStringEvent" || typeName.Contains("Typewriter"))
             {
                 UnityEngine.Object.DestroyImmediate(component);
             }
@@ -584,18 +584,18 @@ internal static class ModListScreen
         // How much wider the viewport is than its parent, kept under the wider
         // parent.
         RectTransform viewport = (RectTransform)scrollRect.transform;
-        RectTransform margin = viewport.parent as RectTransform;
+        RectTransform viewportParent = viewport.parent as RectTransform;
 
         // Measured before the parent is resized, so the viewport keeps its original overhang. With
         // a parent of 800 and a viewport of 820 the overhang is 20. On a 1920 wide canvas the
         // parent then becomes 1632 and the viewport 1652.
-        float viewportWidening = margin != null
-            ? viewport.rect.width - margin.rect.width
+        float viewportWidening = viewportParent != null
+            ? viewport.rect.width - viewportParent.rect.width
             : 0f;
 
-        if (margin != null)
+        if (viewportParent != null)
         {
-            Resize(margin, target);
+            Resize(viewportParent, target);
         }
 
         Resize(viewport, target + viewportWidening);
@@ -634,12 +634,12 @@ internal static class ModListScreen
         // The left edge, measured from the pivot by pivot.x times the width. With pivot 0.5, width
         // 400 and position 100 this is -100. Widening to 600 then sets the position to 200, so
         // only the right edge moves.
-        float rightEdge = target.anchoredPosition.x - target.pivot.x * before;
+        float leftEdge = target.anchoredPosition.x - target.pivot.x * before;
 
         target.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
 
         target.anchoredPosition = new Vector2(
-            rightEdge + target.pivot.x * width, target.anchoredPosition.y);
+            leftEdge + target.pivot.x * width, target.anchoredPosition.y);
 
         return width - before;
     }
