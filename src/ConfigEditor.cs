@@ -100,7 +100,7 @@ namespace ModList
         {
             // Across several tags, the first one with a non-null field of this name wins.
             object[] tags = entry.Description == null
-                ? null : (object[])entry.Description.Tags;
+                ? null : entry.Description.Tags;
             if (tags == null)
                 return null;
             foreach (object tag in tags)

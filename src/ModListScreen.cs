@@ -35,7 +35,7 @@ internal static class ModListScreen
     private const float ScrollbarMargin = 30f;
     private const int ContentPadding = 40;
 
-    private const System.Reflection.BindingFlags Flags =
+    private const BindingFlags Flags =
         BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public;
 
     private const string DumpHint = "";
@@ -246,7 +246,7 @@ internal static class ModListScreen
             // Sorted ascending by font size, so the last entry is the largest text and the middle
             // one is the median. With five texts these are index 4 and index 2. With one text both
             // templates copy it.
-            System.Array.Sort(sourceTexts, (a, b) => a.fontSize.CompareTo(b.fontSize));
+            Array.Sort(sourceTexts, (a, b) => a.fontSize.CompareTo(b.fontSize));
 
             // Cloned as standalone templates and configured once, then copied per
             // row.
@@ -785,9 +785,7 @@ internal static class ModListScreen
 
             if (entries > 0)
             {
-                PluginInfo selected = info;
-
-                Button configure = UiFactory.CreateSmallButton("Config", () => ShowConfig(selected, true));
+                Button configure = UiFactory.CreateSmallButton("Config", () => ShowConfig(info, true));
                 UiFactory.AddEntryRow(name, new[] { configure.gameObject });
 
                 continue;
