@@ -467,7 +467,7 @@ internal static class ModListScreen
             foreach (string fieldName in SettingsToggleFields)
             {
                 FieldInfo field = typeof(SettingsMenuUGUI).GetField(
-                    fieldName, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                    fieldName, Flags);
 
                 // The second check uses Unity's null, which also treats a destroyed toggle as
                 // missing.
@@ -882,16 +882,16 @@ internal static class ModListScreen
     /// refuses to run.
     /// </summary>
     private static readonly FieldInfo RootTransformField = typeof(UIScreenUGUI).GetField(
-        "rootTransform", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+        "rootTransform", Flags);
 
     private static readonly FieldInfo CurrentScreenField = typeof(UIManager).GetField(
-        "currentScreen", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+        "currentScreen", Flags);
 
     private static readonly FieldInfo AllScreensField = typeof(UIManager).GetField(
-        "allScreens", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+        "allScreens", Flags);
 
     private static readonly FieldInfo BackButtonField = typeof(CreditsScreenUGUI).GetField(
-        "m_BackButton", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+        "m_BackButton", Flags);
 
     // The settings panel's checkboxes, in the order tried, to clone for on/off
     // settings.
@@ -900,7 +900,7 @@ internal static class ModListScreen
     // The plain two argument Show.
     private static readonly MethodInfo ShowMethod = typeof(UIManager).GetMethod(
         "Show",
-        BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance,
+        Flags,
         null,
         new[] { typeof(UIScreenUGUI), typeof(bool) },
         null);
